@@ -5,8 +5,8 @@ set -e
 dir=$(realpath "$1")
 stubs=$(dirname "$(realpath "$0")")
 mkdir -p "$dir/app/v1/releases"
-mcs -out:"$dir/Happy-Client-Setup.exe" "$stubs/Happy-Client-Setup.cs" >/dev/null
 exe=$dir/Happy-Client-Setup.exe
+mcs -out:"$exe" "$stubs/Happy-Client-Setup.cs" >/dev/null
 printf '{"version":"1.0.0","url":"https://updates.example/Happy-Client-Setup.exe","sha256":"%s","bytes":%s}\n' \
     "$(sha256sum "$exe" | cut -d' ' -f1)" "$(stat -c %s "$exe")" > "$dir/app/v1/releases/bootstrap.json"
 grep -q ' updates\.example$' /etc/hosts || echo '127.0.0.1 updates.example' >> /etc/hosts
